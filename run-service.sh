@@ -15,6 +15,7 @@ cp "$here/config/k2server.ini" "$root/config/"
 gcc -shared -fPIC -o "$root/bin/libadvapi32.so" "$here/stubs/advapi32.c"
 gcc -shared -fPIC -o "$root/bin/libkernel32.so" "$here/stubs/kernel32.c"
 mcs -nologo -out:"$root/k2dashboard/lib/EnvironmentVariableTool.exe" "$here/stubs/EnvironmentVariableTool.cs"
+mcs -nologo -target:library -out:"$root/bin/System.Management.dll" "$here/stubs/System.Management.cs"
 chmod +x "$root"/bin/*.bat
 export MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$root/eventlog
 exec mono-service --no-daemon -d:"$root/bin" -l:"$root/service.lock" "$root/bin/TransServerService.exe"

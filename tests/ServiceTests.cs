@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -72,6 +74,44 @@ public class ServiceTests
             String entry = Assert.Single(run.Events());
             Assert.Contains("InstanceID: 819", entry);
             Assert.Contains("fail to launch", entry);
+        }
+    }
+
+    static void AssertKillSweep(String[] events, String failure)
+    {
+        Assert.Equal(3, events.Length);
+        Assert.Contains("InstanceID: 819", events[0]);
+        Assert.Contains(failure, events[0]);
+        Assert.Contains("InstanceID: 818", events[1]);
+        Assert.Contains("start killing process for", events[1]);
+        Assert.Contains("InstanceID: 818", events[2]);
+        Assert.Contains("finish killing process for", events[2]);
+        Assert.Empty(ServiceRun.Tagged());
+    }
+
+    [Fact]
+    public void LaunchTimeoutNamesTheMissingPartAndKillsTheRest()
+    {
+        // Apache never starts; a launcher process that only the command-line sweep finds runs instead.
+        String start = File.ReadAllText(Path.Combine(ServiceRun.Repo, "stubs/start-transserver.bat")).Replace("launch Apache httpd.exe 2",
+            "cp /bin/sh ruby; echo 'while :; do sleep 1; done' > ElysiumTransServerService.rb; ./ruby ElysiumTransServerService.rb start &");
+        using (ServiceRun run = new ServiceRun(Settings("ELY_ATS_SERVICE_START_PROCESS_TIMEOUT", "1"), Settings("start-transserver.bat", start)))
+        {
+            Assert.Equal(1, run.WaitForExit(120));
+            AssertKillSweep(run.Events(), "could not launch\r\n Apache\0");
+            Assert.Empty(Process.GetProcessesByName("ruby"));
+        }
+    }
+
+    [Fact]
+    public void StopTimeoutKillsTheServer()
+    {
+        using (ServiceRun run = new ServiceRun(Settings("ELY_ATS_SERVICE_STOP_WAITING_TIMEOUT", "1"), Settings("stop-transserver.bat", "#!/bin/sh\n")))
+        {
+            run.WaitForServer(10);
+            run.Stop();
+            Assert.Equal(1, run.WaitForExit(120));
+            AssertKillSweep(run.Events(), "timeout to finish");
         }
     }
 }
