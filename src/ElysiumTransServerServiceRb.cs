@@ -25,21 +25,28 @@ namespace Elysium.TransServer.Service
             Int32[] pids = new Int32[0];
             // One searcher is reused; its query string is replaced for each process id before Get
             // runs.
-            ManagementObjectSearcher mo = new ManagementObjectSearcher();
-            foreach (Process process in Process.GetProcessesByName("ruby"))
+            using (ManagementObjectSearcher mo = new ManagementObjectSearcher())
             {
-                mo.Query.QueryString = "SELECT * FROM Win32_Process WHERE ProcessId = " + process.Id;
-                foreach (ManagementObject managementObject in mo.Get())
+                foreach (Process process in Process.GetProcessesByName("ruby"))
                 {
-                    // IsMatch looks anywhere in the command line, so extra text or arguments
-                    // around the start command still match.
-                    if (Regex.IsMatch(managementObject["CommandLine"].ToString(), "ruby ElysiumTransServerService.rb start"))
+                    mo.Query.QueryString = "SELECT * FROM Win32_Process WHERE ProcessId = " + process.Id;
+                    using (ManagementObjectCollection managementObjects = mo.Get())
                     {
-                        // The array grows by one per match and starts empty, so callers get an
-                        // empty array, never null, when nothing matches.
-                        Array.Resize(ref pids, pids.Length + 1);
-                        pids[pids.Length - 1] = process.Id;
+                        foreach (ManagementObject managementObject in managementObjects)
+                        {
+                            // IsMatch looks anywhere in the command line, so extra text or arguments
+                            // around the start command still match. A command line that can't be
+                            // read is null and matches nothing.
+                            if (Regex.IsMatch(Convert.ToString(managementObject["CommandLine"]), "ruby ElysiumTransServerService.rb start"))
+                            {
+                                // The array grows by one per match and starts empty, so callers get an
+                                // empty array, never null, when nothing matches.
+                                Array.Resize(ref pids, pids.Length + 1);
+                                pids[pids.Length - 1] = process.Id;
+                            }
+                        }
                     }
+                    process.Dispose();
                 }
             }
             return pids;
@@ -67,8 +74,10 @@ namespace Elysium.TransServer.Service
         {
             try
             {
-                Process process = Process.GetProcessById(pid);
-                process.Kill();
+                using (Process process = Process.GetProcessById(pid))
+                {
+                    process.Kill();
+                }
             }
             // Win32 error is "Access is denied" Access is denied comes when we try to kill a process which is not started by me or the administrator of the system.
             catch (Win32Exception ex)
