@@ -39,6 +39,9 @@ namespace Elysium.TransServer.Service
             p.StartInfo.RedirectStandardInput = processRedirectStandardInput;
             p.Start();
             _resultStdOut = p.StandardOutput.ReadToEnd();
+            p.StandardInput.Close();
+            p.StandardOutput.Close();
+            p.Dispose();
             String[] delimiters = { "\r\n" };
             // StringSplitOptions.None keeps empty entries, so a trailing line break leaves an
             // empty last element.
