@@ -2,7 +2,6 @@ using System;
 using System.ServiceProcess;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Elysium.TransServer.Service;
 using System.Text;
 using System.Threading;
 
@@ -128,20 +127,20 @@ namespace Elysium.TransServer.Service
             ServiceStatus serviceStatus = new ServiceStatus();
             serviceStatus.dwCurrentState = ServiceState.SERVICE_STOP_PENDING;
             serviceStatus.dwCheckPoint = 1;
-            serviceStatus.dwWaitHint = 600 * 1000; ;
+            serviceStatus.dwWaitHint = 600 * 1000;
             SetServiceStatus(ServiceHandle, ref serviceStatus);
 
             // Set to 0 before the stop script starts so the script inherits it.
             System.Environment.SetEnvironmentVariable("ELY_ATS_LAUNCHED_BY_SERVICE", "0", System.EnvironmentVariableTarget.Process);
             Process.Start(AppDomain.CurrentDomain.BaseDirectory + @"\stop-transserver.bat");
 
-            TimeSpan timeoutToStart = TimeSpan.FromSeconds(Int32.Parse(System.Environment.GetEnvironmentVariable("ELY_ATS_SERVICE_STOP_WAITING_TIMEOUT") ?? "600"));
+            TimeSpan timeoutToStop = TimeSpan.FromSeconds(Int32.Parse(System.Environment.GetEnvironmentVariable("ELY_ATS_SERVICE_STOP_WAITING_TIMEOUT") ?? "600"));
 
             Int32 balancerMemberStartPort = Int32.Parse(GetK2serverIniValue("K2dashboard", "BalancerMemberStartPort"));
             Int32 balancerMemberNum = Int32.Parse(GetK2serverIniValue("K2dashboard", "BalancerMemberNum"));
             EnvironmentVariableProcessMonitor evProcessMonitor = new EnvironmentVariableProcessMonitor(balancerMemberStartPort, balancerMemberNum);
 
-            if (!WaitUntil(() => { evProcessMonitor.Refresh(); return evProcessMonitor.IsNoProcessesRunning(); }, timeoutToStart, durationToCheckExistingProcesses))
+            if (!WaitUntil(() => { evProcessMonitor.Refresh(); return evProcessMonitor.IsNoProcessesRunning(); }, timeoutToStop, durationToCheckExistingProcesses))
             {
                 TransServerEventLogger.Write("timeout to finish Elysium 3DxSUITE TransServer Service", EventLogEntryType.Error);
                 TransServerEventLogger.Write("start killing process for Elysium 3DxSUITE TransServer Service", EventLogEntryType.Warning);
