@@ -25,12 +25,12 @@ namespace Elysium.TransServer.Service
             Int32[] pids = new Int32[0];
             // One searcher is reused; its query string is replaced for each process id before Get
             // runs.
-            using (ManagementObjectSearcher mo = new ManagementObjectSearcher())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher())
             {
                 foreach (Process process in Process.GetProcessesByName("ruby"))
                 {
-                    mo.Query.QueryString = "SELECT * FROM Win32_Process WHERE ProcessId = " + process.Id;
-                    using (ManagementObjectCollection managementObjects = mo.Get())
+                    searcher.Query.QueryString = "SELECT * FROM Win32_Process WHERE ProcessId = " + process.Id;
+                    using (ManagementObjectCollection managementObjects = searcher.Get())
                     {
                         foreach (ManagementObject managementObject in managementObjects)
                         {
@@ -54,13 +54,7 @@ namespace Elysium.TransServer.Service
 
 		public static bool Exists()
 		{
-            Int32[] pids = GetProcessIds();
-			bool result = false;
-            if (pids.Length > 0)
-            {
-                result = true;
-            }
-			return result;
+            return GetProcessIds().Length > 0;
 		}
 	}
 
