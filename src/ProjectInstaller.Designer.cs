@@ -43,7 +43,7 @@ namespace Elysium.TransServer.Service
             this.serviceInstaller.DisplayName = "ASFALIS TransServer Service EX8.1.6";
             this.serviceInstaller.ServiceName = "ASFALIS TransServer Service EX8.1.6";
             this.serviceInstaller.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
-            this.serviceInstaller.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.serviceInstaller1_AfterInstall);
+            this.serviceInstaller.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.serviceInstaller_AfterInstall);
             // 
             // ProjectInstaller
             // 

@@ -17,7 +17,7 @@ namespace Elysium.TransServer.Service
             serviceInstaller.ServiceName = Version.serviceName;
         }
 
-        private void serviceInstaller1_AfterInstall(object sender, InstallEventArgs e)
+        private void serviceInstaller_AfterInstall(object sender, InstallEventArgs e)
         {
 
         }

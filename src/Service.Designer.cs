@@ -38,7 +38,7 @@ namespace Elysium.TransServer.Service
             this.eventLog.Source = "ASFALIS TransServer Service EX8.1.6";
             this.eventLog.EntryWritten += new System.Diagnostics.EntryWrittenEventHandler(this.eventLog_EntryWritten_1);
             // 
-            // Service1
+            // Service
             // 
             this.ServiceName = "ASFALIS TransServer Service EX8.1.6";
             ((System.ComponentModel.ISupportInitialize)(this.eventLog)).EndInit();
